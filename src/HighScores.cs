@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+public class HighScores {
+  readonly List<Score> scores;
+  int limit;
+	public HighScores(string name, int limit) {
+    this.Name=name;
+    this.limit=limit;
+    scores = new List<Score>(limit);
+	}
+  public string Name {get; private set;}
+  public Score LastRecentScore {get; private set;}
+
+  /// <summary>
+  /// Trims to limit-1 by dropping the last entries, which after sorting are the lowest, before the
+  /// new score is added; the new score is kept even if lower than all others.
+  /// </summary>
+  public void AddScore(Score score) {
+    for(var i=0;i<scores.Count;i++) {
+      scores[i].Recent=false;
+    }
+    LastRecentScore = score;
+    while (scores.Count>=limit) {
+      scores.RemoveAt(scores.Count-1);
+    }
+    scores.Add(score);
+    scores.Sort(); // sorts the entire table, should be fine for now
+  }
+  public Score[] GetScores() {
+    return scores.ToArray();
+  }
+  public void Load() {}
+  public void Save() {}
+}
