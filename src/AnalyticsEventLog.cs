@@ -13,7 +13,7 @@ public class AnalyticsEventLog : MonoBehaviour
     /// Does nothing but log an error when no GoogleAnalyticsV4 instance exists, so callers never
     /// get an exception from a missing tracker.
     /// </summary>
-    public static void LogEvent(string category, string action, string label, long value)
+    public static void LogEvent(string category, string action, string label, long value = 0)
     {
         var ga = GoogleAnalyticsV4.getInstance();
         if (ga != null)

@@ -5,6 +5,11 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Advertisements;
 
+public enum GamePlayStates
+{
+    START, GROUNDED, JUMPING, FALLING, CRASH, FINISH, GAMEOVER, FINALVIEW
+}
+
 public class Game : MonoBehaviour
 {
 	private const int MAP_COUNT = 7;

@@ -20,6 +20,21 @@ public static partial class PrintLists
 		return list.Print (", ");
     }
 
+	/// <summary>Print a list of values with the given separator between them.</summary>
+	public static string Print<T>(this T list, string separator) where T:IEnumerable
+	{
+		StringBuilder sb = getPooledSB();
+		bool first = true;
+		foreach (object item in list)
+		{
+			if (!first)
+				sb.Append(separator);
+			sb.Append(item);
+			first = false;
+		}
+		return releasePooledSB(sb);
+	}
+
     /// <summary>
     /// Gets a pooled StringBuilder object that we can temporarily use for performance increases when we need many StringBuilders,
     /// but don't want to keep creating and throwing out a bunch of them all the time.

@@ -4,6 +4,16 @@ using UnityEngine;
 
 using UnityEngine.SocialPlatforms;
 
+public enum AchievementTypes
+{
+    BigAir, GreatScore, AllTricks, Games100, Games1000
+}
+
+public enum LeaderboardTypes
+{
+    HighScore
+}
+
 /// <summary>
 /// Singleton that wires the game-service buttons, signs the player in and reports achievements and
 /// leaderboard scores. It throws in Awake if a second instance exists.

@@ -164,6 +164,18 @@ public partial class TerrainMeshGenerator {
     }
   }
 
+  /// <summary>
+  /// The smallest and largest x and y over the points.
+  /// </summary>
+  static void findMinMax(Vector2[] points, out Vector2 min, out Vector2 max) {
+    min = new Vector2(float.PositiveInfinity, float.PositiveInfinity);
+    max = new Vector2(float.NegativeInfinity, float.NegativeInfinity);
+    for(var i=0; i < points.Length; i++) {
+      min = Vector2.Min(min, points[i]);
+      max = Vector2.Max(max, points[i]);
+    }
+  }
+
   Vector2 inverseLerpUV(Vector2 pointPosition, Vector2 min, Vector2 max) {
     var xp=Mathf.InverseLerp(min.x, max.x, pointPosition.x);
     var yp=Mathf.InverseLerp(min.y, max.y, pointPosition.y);
