@@ -62,6 +62,7 @@ public static class Program
                 break;
             case "click":
                 GameObject target = Find(arg);
+                if (target != null && target.GetComponent<Selectable>() != null) target.GetComponent<Selectable>().Select();
                 if (target == null || !ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler))
                     Console.WriteLine("nothing to click named " + arg);
                 Host.Frame(FrameTime);

@@ -34,6 +34,11 @@ public class HighScoreListManager:MonoBehaviour
 
 		public void AddResult(PlayerStatTracker stats, string playerName = "")
 		{
+			string path = stats.GetPathPointsList();
+			Speed.AddScore(new Score(playerName, (long)stats.MaxSpeed, path));
+			Height.AddScore(new Score(playerName, (long)stats.GetMaxHeight(), path));
+			Distance.AddScore(new Score(playerName, (long)stats.CrashPos, path));
+			CrashSize.AddScore(new Score(playerName, (long)stats.CrashDistance, path));
 		}
 	}
 }

@@ -28,6 +28,26 @@ public class HighScores {
   public Score[] GetScores() {
     return scores.ToArray();
   }
-  public void Load() {}
-  public void Save() {}
+  /// <summary>
+  /// Reads the scores Save wrote under Name back into the table, in their saved order.
+  /// </summary>
+  public void Load() {
+    scores.Clear();
+    var saved = MiniJSON.Json.Deserialize(UnityEngine.PlayerPrefs.GetString(Name, "[]")) as List<object>;
+    if (saved != null) {
+      foreach (var score in saved) {
+        scores.Add(new Score((Dictionary<string, object>)score));
+      }
+    }
+  }
+  /// <summary>
+  /// Writes the scores to PlayerPrefs under Name as a JSON array of their ToJSON texts.
+  /// </summary>
+  public void Save() {
+    var json = new List<string>();
+    foreach (var score in scores) {
+      json.Add(score.ToJSON());
+    }
+    UnityEngine.PlayerPrefs.SetString(Name, "[" + string.Join(",", json) + "]");
+  }
 }

@@ -12,11 +12,11 @@ public class Score : IComparable {
     Recent=true;
   }
   /// <summary>
-  /// Expects keys name, score, extra, timestamp and recent with boxed long and int values; other
-  /// types throw on the cast.
+  /// Expects keys name, score, extra, timestamp and recent with boxed long values, as MiniJSON reads
+  /// whole numbers; other types throw on the cast.
   /// </summary>
   public Score(Dictionary<string, object> loadedData) : this(loadedData["name"].ToString(), (long)loadedData["score"], loadedData["extra"].ToString(), (long)loadedData["timestamp"]) {
-    Recent=(int)loadedData["recent"]==1;
+    Recent=(long)loadedData["recent"]==1;
   }
 
   public long ScoreValue {get; private set;}

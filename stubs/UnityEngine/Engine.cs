@@ -67,8 +67,10 @@ namespace UnityEngine
     {
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
+        /// <summary>As Unity does on quitting, writes PlayerPrefs to disk.</summary>
         public static void Quit()
         {
+            PlayerPrefs.Save();
             Host.QuitRequested = true;
             Host.Print("Application quit");
         }

@@ -1,0 +1,18 @@
+using UnityEngine;
+using Xunit;
+
+public class SaveDataTests
+{
+    [Fact]
+    public void AChangeIsWrittenWithinHalfASecondAndReadBackAfterARestart()
+    {
+        TestKit.FirstStart();
+        SaveData save = Object.FindObjectOfType<SaveData>();
+        save["highScore"] = "1234";
+        TestKit.Do("wait 0.55");
+        Assert.Contains("1234", PlayerPrefs.GetString("savedata"));
+
+        TestKit.Restart();
+        Assert.Equal("1234", Object.FindObjectOfType<SaveData>()["highScore"]);
+    }
+}
