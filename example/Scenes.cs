@@ -20,8 +20,9 @@ public static partial class Scenes
         EdgeCollider2D ground = Add<EdgeCollider2D>("Ground");
         ground.points = new[] { new Vector2(-50, 0), new Vector2(50, 0) };
 
-        GameObject marker = Prefab(Obj("LandingMarker"));
+        GameObject marker = Obj("LandingMarker");
         Add<TextMesh>("Label", marker.transform);
+        Prefab(marker);
 
         GameObject body = Obj("Body", null, 0, 5);
         Rigidbody2D rb = body.AddComponent<Rigidbody2D>();
@@ -41,10 +42,10 @@ public static partial class Scenes
         upDown.ForceBody = rb;
         upDown.ForceStrength = 60f;
         upDown.ForceMode = ForceMode2D.Force;
-        upDown.DisplayTransform = display;
+        upDown.DisplayTransform = Art("PushDisplay", body.transform).transform;
 
         body.AddComponent<SpawnOnCollision>().SpawnObject = marker;
-        Text(("Position"), null, "");
+        Text("Position", null);
         body.AddComponent<SandboxReadout>();
     }
 }
