@@ -51,7 +51,7 @@ public class TitleTests
         Do("click Settings");
         Assert.False(Find<Toggle>("Tutorial").isOn);
         Assert.Equal(0.5f, Find<Slider>("Music").value, 3);
-        Do("click Play", "wait 1");
+        Do("key Escape", "click Play", "wait 1");
         Assert.False(Object.FindObjectOfType<Game>().TutorialHelp.activeSelf);
     }
 
