@@ -13,6 +13,9 @@ public class SaveDataTests
         Assert.Contains("1234", PlayerPrefs.GetString("savedata"));
 
         TestKit.Restart();
-        Assert.Equal("1234", Object.FindObjectOfType<SaveData>()["highScore"]);
+        SaveData kept = Object.FindObjectOfType<SaveData>();
+        Assert.Equal("1234", kept["highScore"]);
+        TestKit.Do("click Play", "scene title-scene");
+        Assert.Same(kept, Assert.Single(Object.FindObjectsOfType<SaveData>()));
     }
 }

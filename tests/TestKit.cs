@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -36,5 +37,29 @@ public static class TestKit
     public static bool Shown(string name)
     {
         return Program.Find(name) != null;
+    }
+
+    public static Game TheGame { get { return UnityEngine.Object.FindObjectOfType<Game>(); } }
+    public static Player Rider { get { return UnityEngine.Object.FindObjectOfType<Player>(); } }
+    public static PlayerStatTracker Tracker { get { return UnityEngine.Object.FindObjectOfType<PlayerStatTracker>(); } }
+    public static string State { get { return TheGame.TextDisplay.text; } }
+
+    /// <summary>The game scene, the run started with a tap.</summary>
+    public static void StartRun()
+    {
+        Do("scene game-scene", "wait 1", "hold 0.3");
+    }
+
+    /// <summary>Waits until the state is reached, a second at most at a time.</summary>
+    public static void WaitFor(string state, float seconds)
+    {
+        for (float t = 0; t < seconds && State != state; t += 0.1f) Do("wait 0.1");
+        Assert.Equal(state, State);
+    }
+
+    /// <summary>Moves the run's clock on to a little before its end.</summary>
+    public static void NearTheEnd()
+    {
+        typeof(PlayerStatTracker).GetProperty("DownhillTime").SetValue(Tracker, 59.5f);
     }
 }

@@ -40,8 +40,9 @@ public class TitleTests
     public void SettingsAreSavedAndUsedByTheNextRun()
     {
         FirstStart();
-        Do("click Settings", "click Tutorial", "slide Music 0.5");
+        Do("click Settings", "click Tutorial", "click TrickCam", "slide Music 0.5");
         Assert.Equal(0, PlayerPrefs.GetInt("tutorialEnabled"));
+        Assert.Equal(0, PlayerPrefs.GetInt("trickcamEnabled"));
         VolumeManager music = System.Array.Find(Object.FindObjectsOfType<VolumeManager>(), v => v.MixerParamName == "MusicVolume");
         music.TargetMixer.GetFloat("MusicVolume", out float db);
         Assert.Equal(-10f, db, 3);
@@ -52,7 +53,11 @@ public class TitleTests
         Assert.False(Find<Toggle>("Tutorial").isOn);
         Assert.Equal(0.5f, Find<Slider>("Music").value, 3);
         Do("key Escape", "click Play", "wait 1");
-        Assert.False(Object.FindObjectOfType<Game>().TutorialHelp.activeSelf);
+        Assert.False(TheGame.TutorialHelp.activeSelf);
+        Do("hold 0.3");
+        WaitFor("JUMPING", 3);
+        Do("wait 0.5");
+        Assert.NotEqual(Rider.GetComponentInChildren<Camera>(true).transform.position, Object.FindObjectOfType<CameraFollow>().transform.position);
     }
 
     [Fact]
@@ -89,6 +94,16 @@ public class TitleTests
         Do("click Achievements", "click Leaderboard");
         Assert.Contains(Host.Printed, line => line.StartsWith("Social achievements UI"));
         Assert.Contains(Host.Printed, line => line.StartsWith("Social leaderboard UI"));
+
+        StartRun();
+        WaitFor("JUMPING", 3);
+        WaitFor("GROUNDED", 6);
+        NearTheEnd();
+        WaitFor("FINISH", 3);
+        string score = "ANDROID_LEADERBOARD_ID_1: Local Player " + Tracker.GetTotalScore();
+        Social.LoadAchievements(loaded => Assert.Equal(5, loaded.Length));
+        Do("scene title-scene", "click Leaderboard");
+        Assert.Equal("Social leaderboard UI: " + score, Host.Printed[Host.Printed.Count - 1]);
 
         Do("click SignOut");
         Assert.Equal("Do you want to sign out Local Player?", Find<Text>("SignOutPrompt").text);
