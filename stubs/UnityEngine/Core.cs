@@ -420,7 +420,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized) continue;
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
                     if (standIn || ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly)) list.Add(f);
                 }
             }
