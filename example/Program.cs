@@ -42,6 +42,7 @@ public static class Program
     {
         string[] words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         string arg = words.Length > 1 ? words[1].Trim() : string.Empty;
+        string scene = Host.ActiveScene;
         switch (words[0])
         {
             case "wait":
@@ -80,7 +81,7 @@ public static class Program
                 break;
             case "scene":
                 Host.LoadScene(arg);
-                Host.Frame(FrameTime);
+                scene = null;
                 break;
             case "show":
                 Show();
@@ -89,6 +90,8 @@ public static class Program
                 Console.WriteLine("unknown command: " + line);
                 break;
         }
+        // A scene loaded at the end of a frame is shown after its first frame, as Unity draws it.
+        if (Host.ActiveScene != scene && !Host.QuitRequested) Host.Frame(FrameTime);
     }
 
     private static float Seconds(string text)
