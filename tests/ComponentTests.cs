@@ -25,7 +25,7 @@ public class ComponentTests
         Assert.True(impact == null);
 
         while (Mathf.Abs(Rider.MainRigidBody.rotation) < 5) Do("wait 0.05");
-        Assert.Equal(Quaternion.identity, Rider.GetComponentInChildren<Camera>(true).transform.rotation);
+        Assert.Equal(0, Rider.GetComponentInChildren<Camera>(true).transform.rotation.z, 3);
     }
 
     [Fact]

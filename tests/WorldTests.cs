@@ -64,8 +64,9 @@ public class WorldTests
                 left = Math.Min(left, panel.bounds.min.x);
                 right = Math.Max(right, panel.bounds.max.x);
             }
-            Vector2 atBackground = cam.Camera.GetSizeAtDistance(80 - cam.transform.position.z);
-            Assert.True(left <= cam.transform.position.x - atBackground.x / 2 && right >= cam.transform.position.x + atBackground.x / 2);
+            // The background fills in Update, before the camera's LateUpdate move, so it may lag a frame.
+            float half = cam.Camera.GetSizeAtDistance(80 - cam.transform.position.z).x / 2 - 10;
+            Assert.True(left <= cam.transform.position.x - half && right >= cam.transform.position.x + half);
         }
         Assert.True(tricked);
     }
