@@ -29,15 +29,13 @@ namespace UnityEngine
     public static class Input
     {
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), heldBefore = new HashSet<KeyCode>();
-        internal static readonly bool[] mouse = new bool[3], mouseBefore = new bool[3];
+        internal static readonly bool[] mouse = new bool[3];
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return held.Contains(key) && !heldBefore.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !held.Contains(key) && heldBefore.Contains(key); }
         public static bool GetMouseButton(int button) { return mouse[button]; }
-        public static bool GetMouseButtonDown(int button) { return mouse[button] && !mouseBefore[button]; }
-        public static bool GetMouseButtonUp(int button) { return !mouse[button] && mouseBefore[button]; }
 
         /// <summary>A set axis value, else the arrow and W/S keys as Unity's default "Vertical" axis maps them.</summary>
         public static float GetAxis(string axisName)
@@ -51,7 +49,6 @@ namespace UnityEngine
         {
             heldBefore.Clear();
             heldBefore.UnionWith(held);
-            Array.Copy(mouse, mouseBefore, mouse.Length);
         }
     }
 

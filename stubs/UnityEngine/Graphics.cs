@@ -14,13 +14,8 @@ namespace UnityEngine
         public float aspect = 16f / 9f;
         public RenderTexture targetTexture;
 
-        [NonSerialized] private int renderCountValue;
-
-        /// <summary>How many times Render() was called (stand-in only).</summary>
-        public int renderCount { get { return renderCountValue; } }
-
-        /// <summary>Draws nothing; counts the call.</summary>
-        public void Render() { renderCountValue++; }
+        /// <summary>Draws nothing.</summary>
+        public void Render() { }
 
         /// <summary>
         /// Perspective camera: the point v.z units in front of the camera, where v.x and v.y (0..1) span the view.
@@ -88,9 +83,6 @@ namespace UnityEngine
         private int[] trianglesValue = new int[0];
 
         public Vector3[] vertices { get { return (Vector3[])verticesValue.Clone(); } }
-        public Vector3[] normals { get { return (Vector3[])normalsValue.Clone(); } }
-        /// <summary>The UVs of channel 0.</summary>
-        public Vector2[] uv { get { return (Vector2[])uvValue.Clone(); } }
         /// <summary>The triangles of submesh 0.</summary>
         public int[] triangles { get { return (int[])trianglesValue.Clone(); } }
 
