@@ -140,10 +140,12 @@ public class Game : MonoBehaviour
     }
 
     public void SetPause() {
-        gamePaused = true;
         // The current input state is saved so that resuming restores it instead of forcing input
-        // on. Input disabled after a crash or finish therefore stays disabled.
-        gameInputWasEnabled = input.enabled;
+        // on. Input disabled after a crash or finish therefore stays disabled. A pause while
+        // already paused keeps the state saved by the first pause.
+        if (!gamePaused)
+            gameInputWasEnabled = input.enabled;
+        gamePaused = true;
         input.enabled = false;
         // A timeScale of 0 stops WaitForSeconds coroutines and physics, and Time.deltaTime reads
         // 0, so game time and the state timer do not advance while paused.

@@ -97,9 +97,14 @@ public class RunTests
         Assert.True(TheGame.PauseMenuRoot.activeSelf);
         Do("focus on");
         Assert.True(TheGame.PauseMenuRoot.activeSelf);
+        Do("focus off", "focus on", "click Resume");
+        Host.SetMouseButton(0, true);
+        Do("wait 0.1");
+        Assert.True(Rider.IsCrouching);
+        Host.SetMouseButton(0, false);
 
         Player first = Rider;
-        Do("click PauseRestart", "wait 0.1");
+        Do("click Pause", "click PauseRestart", "wait 0.1");
         Assert.True(first == null);
         Assert.Equal("START", State);
         Assert.Equal("0", TheGame.ScoreDisplay.text);
