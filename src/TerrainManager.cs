@@ -74,6 +74,9 @@ public class TerrainManager : MonoBehaviour {
     }
 
     public void Reset() {
+        // Trees placed for the old terrain go back to the pool.
+        foreach (Transform tree in treesInstanceMgr.GetAllInstances())
+            tree.gameObject.SetActive(false);
         ending = false;
         Terrain = new TerrainBuilder();
         minPosX = float.NegativeInfinity;

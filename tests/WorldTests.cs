@@ -37,6 +37,24 @@ public class WorldTests
     }
 
     [Fact]
+    public void ARestartFromThePauseMenuLeavesOnlyTreesOnTheNewSlope()
+    {
+        FirstStart();
+        StartRun();
+        for (int i = 0; i < 10; i++) Do("hold 0.2", "wait 0.8");
+        Do("click Pause", "click PauseRestart", "wait 1", "hold 0.3", "wait 3");
+        TerrainManager terrain = UnityEngine.Object.FindObjectOfType<TerrainManager>();
+        float start = terrain.GetComponentInChildren<EdgeCollider2D>().points[0].x;
+        Transform[] trees = terrain.treesInstanceMgr.GetAllInstances().FindAll(tree => tree.gameObject.activeSelf).ToArray();
+        Assert.NotEmpty(trees);
+        foreach (Transform tree in trees)
+        {
+            Assert.True(tree.position.x >= start);
+            Assert.InRange(terrain.Terrain.GetHeightAtPoint(tree.position.x) - tree.position.y, -0.1f, 0.85f);
+        }
+    }
+
+    [Fact]
     public void CameraFollowsWithinLimitsSwitchesToTheTrickCameraAndTheBackgroundCoversIt()
     {
         FirstStart();
