@@ -22,6 +22,7 @@ public static class Program
         {
             if (line.Trim().Length > 0) Command(line.Trim());
         }
+        if (!Host.QuitRequested) Application.Quit();
         return 0;
     }
 

@@ -58,6 +58,7 @@ public class PlayerStatTracker : MonoBehaviour
 	public string GetPathPointsList()
 	{
 		string str1 = string.Empty;
+		PlayerPathTemp.Clear();
 		PlayerToTrack.GetTrackedPositions(PlayerPathTemp);
 
 		if (PlayerPathTemp.Count == 0)

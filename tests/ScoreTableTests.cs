@@ -21,6 +21,7 @@ public class ScoreTableTests
         Score[] saved = lists.Speed.GetScores(), read = loaded.GetScores();
         Assert.Equal(2, read.Length);
         Assert.True(saved[0].ScoreValue > 0 && saved[0].Extra.StartsWith("["));
+        Assert.Equal(tracker.GetPathPointsList(), System.Array.Find(saved, score => score.Name == "second").Extra);
         for (int i = 0; i < saved.Length; i++)
         {
             Assert.Equal(saved[i].Name, read[i].Name);
