@@ -56,7 +56,8 @@ public class RunTests
         StartRun();
         WaitFor("JUMPING", 3);
         Tracker.CurrentJumpStats.TrickLevel = 10;
-        Do("wait 0.05");
+        Do("wait 0.7");
+        Assert.All(Rider.RagdollRoot.GetComponentsInChildren<Rigidbody2D>(), part => Assert.True(part.IsSleeping()));
         TerrainManager terrain = UnityEngine.Object.FindObjectOfType<TerrainManager>();
         float x = Rider.transform.position.x;
         while (terrain.GetSlopeAtPoint(x) <= 25 || terrain.GetSlopeAtPoint(x) > 35) x += 0.5f;
@@ -64,12 +65,17 @@ public class RunTests
         Rider.MainRigidBody.velocity = new Vector2(250, 0);
         Do("wait 0.05");
         Assert.True(Rider.IsCrashed);
+        Predicate<Collider2D> onTheSlope = part => part.bounds.min.y < terrain.Terrain.GetHeightAtPoint(part.bounds.center.x) + 1;
+        for (int i = 0; i < 30 && !Array.Exists(Rider.RagdollRoot.GetComponentsInChildren<Collider2D>(), onTheSlope); i++) Do("wait 0.02");
+        Assert.Contains(Rider.RagdollRoot.GetComponentsInChildren<Collider2D>(), onTheSlope);
 
         Do("wait 0.1");
         Assert.True(Rider.MainRigidBody == null);
         Assert.Empty(Rider.RagdollRoot.GetComponentsInChildren<AnchoredJoint2D>());
         Assert.Equal(1, TheGame.SfxOnCrash.playCount);
         WaitFor("GAMEOVER", 3);
+        Do("wait 1");
+        Assert.Equal("GAMEOVER", State);
         Assert.True(Tracker.CrashPos > 0);
         Assert.Equal(Tracker.CrashPos.ToString("0.00") + " m", Program.Find("Distance").GetComponent<Text>().text);
     }

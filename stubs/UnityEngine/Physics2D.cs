@@ -51,7 +51,19 @@ namespace UnityEngine
                 {
                     body.ClearForces();
                     body.contacts.Clear();
+                    // A jointed body moves with the body it hangs from and goes on from there once its joint is gone.
+                    Rigidbody2D from = null;
+                    for (Transform t = body.transform.parent; t && !from; t = t.parent)
+                        from = t.GetComponent<Rigidbody2D>();
+                    body.jointed = !body.isKinematic;
+                    if (body.jointed && from)
+                        body.SetVelocities(from.velocity, body.angularVelocity);
                     continue;
+                }
+                if (body.jointed)
+                {
+                    body.jointed = false;
+                    body.WakeUp();
                 }
                 if (body.sleeping)
                 {
@@ -244,7 +256,7 @@ namespace UnityEngine
 
         [NonSerialized] internal Vector2 force, impulse;
         [NonSerialized] internal float torque;
-        [NonSerialized] internal bool sleeping;
+        [NonSerialized] internal bool sleeping, jointed;
         [NonSerialized] internal float slowTime;
         [NonSerialized] HashSet<EdgeCollider2D> contactSet;
 
@@ -419,7 +431,8 @@ namespace UnityEngine
         }
     }
 
-    // The joint itself does nothing: a body with one on its object is left to follow its parent transform.
+    // The joint itself does nothing: a body with one on its object is left to follow its parent transform,
+    // carrying the velocity of the nearest body above it, and wakes when the joint is destroyed.
     public class AnchoredJoint2D : Component
     {
         public Vector2 anchor;
