@@ -330,10 +330,9 @@ public class Game : MonoBehaviour
 
 				// Picks a sound from indices trickLevel..trickLevel+4, capped at the last entry. A
 				// pick equal to the previous one is redrawn so the same sound never plays twice in
-				// a row. If the capped range can only produce lastSoundPick, for example at high
-				// levels with a short array, the loop never ends.
+				// a row, unless the capped range holds only the last entry.
 				int pick = -1;
-				while(pick < 0 || pick == lastSoundPick) {
+				while(pick < 0 || (pick == lastSoundPick && trickLevel < RandomTrickSfx.Length - 1)) {
 					pick = Random.Range(trickLevel, trickLevel+5);
 					if (pick >= RandomTrickSfx.Length)
 						pick = RandomTrickSfx.Length - 1;

@@ -11,19 +11,19 @@ public class HighScores {
   public Score LastRecentScore {get; private set;}
 
   /// <summary>
-  /// Trims to limit-1 by dropping the last entries, which after sorting are the lowest, before the
-  /// new score is added; the new score is kept even if lower than all others.
+  /// Adds the new score, sorts, then trims to limit by dropping the last entries, which are the
+  /// lowest; a new score lower than a full table's others is dropped.
   /// </summary>
   public void AddScore(Score score) {
     for(var i=0;i<scores.Count;i++) {
       scores[i].Recent=false;
     }
     LastRecentScore = score;
-    while (scores.Count>=limit) {
-      scores.RemoveAt(scores.Count-1);
-    }
     scores.Add(score);
     scores.Sort(); // sorts the entire table, should be fine for now
+    while (scores.Count>limit) {
+      scores.RemoveAt(scores.Count-1);
+    }
   }
   public Score[] GetScores() {
     return scores.ToArray();

@@ -80,9 +80,7 @@ public class SkinChooserManager : MonoBehaviour {
 			// Update the UI on whether/not this index is selected.
 			if (Buttons[x] != null && Buttons[x].GetComponent<Image> () != null) {
 				// If this skin is NOT unlocked, keep the button hidden.
-				if (!isSkinUnlocked (index)) {
-					// Tests the requested index, not x, so choosing a locked skin hides every
-					// button.
+				if (!isSkinUnlocked (x)) {
 					Buttons [x].SetActive (false);
 				}
 				// If this item is selected, set the button's UI background image to the selectedSprite.
@@ -107,8 +105,7 @@ public class SkinChooserManager : MonoBehaviour {
 					// Make sure the EventSystem marks the new button as selected.
 					// This is mostly to make sure keyboard/controller input doesn't get lost.
 					Button newButton = Buttons [index].GetComponent <Button> ();
-					// Compares a GameObject with a Button component.
-					if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject != newButton) {
+					if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject != newButton.gameObject) {
 						newButton.Select ();
 					}
 				}

@@ -71,6 +71,7 @@ public class TerrainManager : MonoBehaviour {
         }
         // reset the physics
         setupPhysics();
+        Update();
     }
 
     public void Reset() {
@@ -115,7 +116,7 @@ public class TerrainManager : MonoBehaviour {
         // Searching backward finds the segment whose left point lies before xPosition.
         for (int i = (terrainPoints.Count-1); i >= 0; --i) {
             if (terrainPoints[i].x < xPosition) {
-                // When xPosition lies beyond the last point, i + 1 is out of range.
+                // EnsureMaximumX has refreshed terrainPoints past xPosition, so i + 1 is in range.
                 Vector2 vec = terrainPoints[i + 1] - terrainPoints[i];
                 return normalize ? vec.normalized : vec;
             }

@@ -65,7 +65,7 @@ public partial class TerrainMeshGenerator {
     findMinMax(terrainPathPoints, out terrainMin, out terrainMax);
 
     // from x=0, we should be going to x=-1;
-    appendOnePoint(terrainPathPoints[0], terrainPathPoints[0] - Vector2.left, makeSurface, makeSide, makeEdgeCap);
+    appendOnePoint(terrainPathPoints[0], terrainPathPoints[0] + Vector2.left, makeSurface, makeSide, makeEdgeCap);
 
     for(var i=1; i < terrainPathPoints.Length; i++) {
       // Equal neighbours give a zero-length direction, so the normal normalizes to zero; the point

@@ -94,7 +94,7 @@ public class GameRuleTests
     }
 
     [Fact]
-    public void TerrainRefusesPointsBeforeItsStart()
+    public void TerrainRefusesPointsBeforeItsStartGrowsPastItsEndAndHangsItsCapBelowTheEdge()
     {
         FirstStart();
         StartRun();
@@ -104,5 +104,24 @@ public class GameRuleTests
         Assert.Throws<UnityException>(() => terrain.GetHeightAtPoint(before));
         Assert.Throws<UnityException>(() => terrain.GetVectorAtPoint(before));
         Assert.Equal(Vector2.zero, terrain.GetPoint(-1));
+
+        float beyond = terrain.Terrain.GetMaxPoint().x + 1;
+        Assert.InRange(terrain.GetHeightAtPoint(beyond) - terrain.Terrain.GetHeightAtPoint(beyond), -0.5f, 0.5f);
+        Vector3[] cap = terrain.EdgeCapMesh.mesh.vertices;
+        Assert.True(cap[1].y < cap[0].y);
+    }
+
+    [Fact]
+    public void AHighLevelTrickWithFewSoundsPlaysTheLastOneAgain()
+    {
+        FirstStart();
+        StartRun();
+        TheGame.RandomTrickSfx = TheGame.RandomTrickSfx[..10];
+        typeof(Game).GetField("lastSoundPick", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(TheGame, 9);
+        Tracker.SetJumping();
+        Tracker.CurrentJumpStats.TrickLevel = 10;
+        Tracker.SetLanded(true, 0);
+        Assert.True(System.Threading.Tasks.Task.Run(() => WaitFor("JUMPING", 3)).Wait(20000));
+        Assert.Equal(1, TheGame.RandomTrickSfx[9].playCount);
     }
 }

@@ -16,14 +16,16 @@ public class RuleTests
     }
 
     [Fact]
-    public void HighScoresKeepTheNewestAndSortDescending()
+    public void HighScoresKeepTheHighestAndSortDescending()
     {
         HighScores table = new HighScores("rules", 3);
-        foreach (long value in new long[] { 10, 30, 20, 5 }) table.AddScore(new Score("p", value, ""));
+        foreach (long value in new long[] { 10, 30, 5, 20 }) table.AddScore(new Score("p", value, ""));
         Score[] scores = table.GetScores();
-        Assert.Equal(new long[] { 30, 20, 5 }, Array.ConvertAll(scores, s => s.ScoreValue));
-        Assert.Equal(new[] { false, false, true }, Array.ConvertAll(scores, s => s.Recent));
-        Assert.Same(scores[2], table.LastRecentScore);
+        Assert.Equal(new long[] { 30, 20, 10 }, Array.ConvertAll(scores, s => s.ScoreValue));
+        Assert.Equal(new[] { false, true, false }, Array.ConvertAll(scores, s => s.Recent));
+        Assert.Same(scores[1], table.LastRecentScore);
+        table.AddScore(new Score("p", 1, ""));
+        Assert.Equal(scores, table.GetScores());
     }
 
     [Fact]

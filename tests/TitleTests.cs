@@ -83,6 +83,12 @@ public class TitleTests
         Do("key Escape", "click Play", "wait 0.1");
         SkinManager worn = Object.FindObjectOfType<Player>().GetComponent<SkinManager>();
         Assert.Same(worn.BodyMaterials[2], worn.BodyMeshRenderer.material);
+
+        Do("scene title-scene", "wait 0.1", "click SignOut", "click SignOutYes", "wait 0.6");
+        Restart();
+        Do("click Skins");
+        Assert.True(Shown("Skin1"));
+        Assert.False(Shown("Skin3"));
     }
 
     [Fact]
