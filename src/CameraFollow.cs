@@ -309,10 +309,10 @@ public class CameraFollow : MonoBehaviour
             pos.x += limits[1] - topRight.x;
         if (limiting[3] && topRight.y > limits[3])
             pos.y += limits[3] - topRight.y;
-        if (limiting[0] && bottomLeft.x < limits[0])
-            pos.x += limits[0] - bottomLeft.x;
-        if (limiting[2] && bottomLeft.y < limits[2])
-            pos.y += limits[2] - bottomLeft.y;
+        if (limiting[0] && bottomLeft.x + pos.x - transform.position.x < limits[0])
+            pos.x = transform.position.x + limits[0] - bottomLeft.x;
+        if (limiting[2] && bottomLeft.y + pos.y - transform.position.y < limits[2])
+            pos.y = transform.position.y + limits[2] - bottomLeft.y;
 
         return pos;
     }

@@ -13,12 +13,13 @@ public class Flags : MonoBehaviour
     /// </summary>
     public void Reset()
     {
-        // Destroy is deferred to the end of the frame, so the fields still refer to the old
-        // markers during this frame.
+        // Destroy is deferred to the end of the frame, so the fields are cleared for a hit in
+        // this frame to make new markers.
         if (firstPointMarker != null)
             Destroy(firstPointMarker.gameObject);
         if (finalPointMarker != null)
             Destroy(finalPointMarker.gameObject);
+        firstPointMarker = finalPointMarker = null;
     }
 
     public void SetFirstHit(Vector3 pt, float distance)

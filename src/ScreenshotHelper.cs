@@ -42,9 +42,9 @@ public class ScreenshotHelper : MonoBehaviour
 
 	private IEnumerator screenshotRoutine(Camera cam)
 	{
-		// A render texture lost by the graphics device is released and rebuilt at the current
-		// size.
-		if (rt == null || !rt.IsCreated())
+		// A render texture lost by the graphics device, or of another size, is released and
+		// rebuilt at the current size.
+		if (rt == null || !rt.IsCreated() || rt.width != ScreenshotWidth || rt.height != ScreenshotHeight)
 		{
 			if (rt != null)
 			{

@@ -23,6 +23,9 @@ public class SingletonDontDestroy : MonoBehaviour {
 		// If so, just destroy this one, so that it doesn't double instantiate things.
 		if (isDuplicate) {
 			Debug.Log ("Destroying duplicate gameObject " + name);
+			// Destroy is deferred, so it is deactivated at once for a same-named instance waking
+			// in this frame not to count it.
+			gameObject.SetActive (false);
 			// The first-loaded instance survives; later copies with the same name are destroyed.
 			Destroy (gameObject);
 		} else {
