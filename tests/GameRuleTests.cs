@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 using static TestKit;
@@ -112,7 +113,7 @@ public class GameRuleTests
     }
 
     [Fact]
-    public void AHighLevelTrickWithFewSoundsPlaysTheLastOneAgain()
+    public async Task AHighLevelTrickWithFewSoundsPlaysTheLastOneAgain()
     {
         FirstStart();
         StartRun();
@@ -121,7 +122,9 @@ public class GameRuleTests
         Tracker.SetJumping();
         Tracker.CurrentJumpStats.TrickLevel = 10;
         Tracker.SetLanded(true, 0);
-        Assert.True(System.Threading.Tasks.Task.Run(() => WaitFor("JUMPING", 3)).Wait(20000));
+        Task jump = Task.Run(() => WaitFor("JUMPING", 3));
+        Assert.Same(jump, await Task.WhenAny(jump, Task.Delay(20000)));
+        await jump;
         Assert.Equal(1, TheGame.RandomTrickSfx[9].playCount);
     }
 }
