@@ -27,13 +27,13 @@ public class Flags : MonoBehaviour
         // Markers are created once and then moved, so repeated hits update one object instead of
         // piling up copies.
         if (firstPointMarker == null)
-            firstPointMarker = (GameObject)GameObject.Instantiate(FirstPointMarker);
+            firstPointMarker = GameObject.Instantiate(FirstPointMarker);
         setupTracker(firstPointMarker, pt, distance);
     }
     public void SetFinalHit(Vector3 pt, float distance)
     {
         if (finalPointMarker == null)
-            finalPointMarker = (GameObject)GameObject.Instantiate(FinalPointMarker);
+            finalPointMarker = GameObject.Instantiate(FinalPointMarker);
         setupTracker(finalPointMarker, pt, distance);
     }
     private void setupTracker(GameObject tracker, Vector3 contactPoint, float distance)

@@ -106,7 +106,7 @@ public class Game : MonoBehaviour
             if (tracker == null || tracker.CurrentJumpStats == null)
                 return 0f;
             else
-                return ((float)Mathf.Clamp(tracker.CurrentJumpStats.TrickLevel, 1, 10) - 1f) / 9f;
+                return (Mathf.Clamp(tracker.CurrentJumpStats.TrickLevel, 1, 10) - 1f) / 9f;
         }
     }
 
@@ -526,7 +526,7 @@ public class Game : MonoBehaviour
 
 				try
 				{
-					AnalyticsEventLog.LogEvent ("Game", "game_start", "Began a new game", (long)1);
+					AnalyticsEventLog.LogEvent ("Game", "game_start", "Began a new game", 1);
 				}
 				catch {}
 			}
@@ -904,7 +904,7 @@ public class Game : MonoBehaviour
 			val += terrainTemp[i].y;
 		}
 		// An x range with no points divides by zero, giving NaN.
-		return val / (float)terrainTemp.Count;
+		return val / terrainTemp.Count;
 	}
 
 	private void DrawDebug(GameObject go)
@@ -924,7 +924,7 @@ public class Game : MonoBehaviour
         terrainMgr.Terrain.GetPoints(terrainTemp, float.NegativeInfinity, float.PositiveInfinity);
         for (int i = 1; i < terrainTemp.Count; i++)
         {
-            Debug.DrawLine(terrainTemp[i-1], terrainTemp[i], new Color(1f - (float)i / (float)terrainTemp.Count, 0f, 0f), 0f, false);
+            Debug.DrawLine(terrainTemp[i-1], terrainTemp[i], new Color(1f - (float)i / terrainTemp.Count, 0f, 0f), 0f, false);
         }
 	}
 
@@ -954,8 +954,8 @@ public class Game : MonoBehaviour
 		// score from being saved below.
 		try
 		{
-		AnalyticsEventLog.LogEvent ("Game", "game_complete", "Game complete 1 or crashed 0", player.IsCrashed ? (long)0 : (long)1);
-		AnalyticsEventLog.LogEvent ("Game", "game_score", "Player Game Score", (long)totalScore);
+		AnalyticsEventLog.LogEvent ("Game", "game_complete", "Game complete 1 or crashed 0", player.IsCrashed ? 0 : 1);
+		AnalyticsEventLog.LogEvent ("Game", "game_score", "Player Game Score", totalScore);
 
 		if (Social.localUser.authenticated)
 		{
@@ -963,7 +963,7 @@ public class Game : MonoBehaviour
 			{
 				if (!SocialPlatformMgr.Inst.IsAchievementUnlocked (AchievementTypes.GreatScore))
 				{
-					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", (long)1);
+					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", 1);
 				}
 			}
 			
@@ -971,7 +971,7 @@ public class Game : MonoBehaviour
 			{
 				if (!SocialPlatformMgr.Inst.IsAchievementUnlocked (AchievementTypes.BigAir))
 				{
-					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", (long)0);
+					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", 0);
 				}
 			}
 			
@@ -979,7 +979,7 @@ public class Game : MonoBehaviour
 			{
 				if (!SocialPlatformMgr.Inst.IsAchievementUnlocked (AchievementTypes.AllTricks))
 				{
-					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", (long)2);
+					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", 2);
 				}
 			}
             
@@ -987,7 +987,7 @@ public class Game : MonoBehaviour
 			{
                 if (!SocialPlatformMgr.Inst.IsAchievementUnlocked(AchievementTypes.Games100))
                 {
-					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", (long)3);
+					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", 3);
 				}
 			}
 
@@ -995,7 +995,7 @@ public class Game : MonoBehaviour
 			{
                 if (!SocialPlatformMgr.Inst.IsAchievementUnlocked(AchievementTypes.Games1000))
                 {
-					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", (long)4);
+					AnalyticsEventLog.LogEvent ("Game", "ach_unlocked", "Achievement Unlocked", 4);
                 }
 
 			}
@@ -1068,7 +1068,7 @@ public class Game : MonoBehaviour
 
 	private void setupPlayer()
 	{
-		player = ((GameObject)Instantiate(PlayerPrefab.gameObject)).GetComponent<Player>();
+		player = Instantiate(PlayerPrefab.gameObject).GetComponent<Player>();
 		input.Player = player;
 
         // The player is moved and made kinematic while inactive, then activated, so physics never

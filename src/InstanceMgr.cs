@@ -28,7 +28,7 @@ public class InstanceMgr<T> where T : Component
 			}
 		}
 
-		GameObject instance = (GameObject)Object.Instantiate(sample);
+		GameObject instance = Object.Instantiate(sample);
 		instance.transform.parent = parent;
 		instance.SetActive(true);
 		T component = instance.GetComponent<T>();

@@ -154,7 +154,7 @@ public class Player:MonoBehaviour
 
 			if(explode)
 			{
-				body.AddForce((body.position - rootPos).normalized*10); ;
+				body.AddForce((body.position - rootPos).normalized*10);
 				body.AddTorque(Random.value*5);
 			}
 		}
@@ -585,8 +585,8 @@ public class Player:MonoBehaviour
 			normalSum += coll.contacts[i].normal;
 			pointSum += coll.contacts[i].point;
 		}
-		normalSum *= (1f/(float)coll.contacts.Length);
-		pointSum *= (1f/(float)coll.contacts.Length);
+		normalSum *= (1f/coll.contacts.Length);
+		pointSum *= (1f/coll.contacts.Length);
 
 		bool landingIsSafe = true;
 
@@ -601,7 +601,7 @@ public class Player:MonoBehaviour
 			MainRigidBody.angularVelocity = 0;
 			if(ImpactParticlesPrefab != null && canImpact)
 			{
-				GameObject particles = (GameObject)Instantiate(ImpactParticlesPrefab);
+				GameObject particles = Instantiate(ImpactParticlesPrefab);
 				particles.transform.position = pointSum - (MainRigidBody.velocity*Time.fixedDeltaTime);
 				canImpact = false;
 			}

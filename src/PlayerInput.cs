@@ -31,6 +31,6 @@ public class PlayerInput:MonoBehaviour
 
 	private Vector3 normalizeScreenPosition(Vector3 pixelCoordinates)
 	{
-		return new Vector3(pixelCoordinates.x/(float)Screen.width, pixelCoordinates.y/(float)Screen.height, pixelCoordinates.z);
+		return new Vector3(pixelCoordinates.x/Screen.width, pixelCoordinates.y/Screen.height, pixelCoordinates.z);
 	}
 }

@@ -108,7 +108,7 @@ public class RepeatingBackground : MonoBehaviour
 
 	private Renderer createNewBgPanel()
 	{
-		Renderer bg = ((GameObject)Instantiate(cloneObject.gameObject)).GetComponent<Renderer>();
+		Renderer bg = Instantiate(cloneObject.gameObject).GetComponent<Renderer>();
 		bg.gameObject.SetActive(true);
 		// Clones share the template's parent so they move with it.
 		bg.transform.parent = cloneObject.transform.parent;

@@ -122,7 +122,7 @@ public class SocialPlatformMgr: MonoBehaviour {
         // A single board means the Google Play Games platform is active, so the cast is taken to
         // be valid there.
         if (leaderboard_ids.Length == 1) {
-            (Social.Active as GooglePlayGames.PlayGamesPlatform).ShowLeaderboardUI(leaderboard_ids[(int)0]);
+            (Social.Active as GooglePlayGames.PlayGamesPlatform).ShowLeaderboardUI(leaderboard_ids[0]);
         } else {
             Social.Active.ShowLeaderboardUI();
         }
@@ -219,14 +219,14 @@ public class SocialPlatformMgr: MonoBehaviour {
         bool signInVisible = !Social.localUser.authenticated;
         SignInButton.gameObject.SetActive(signInVisible);
 
-        // The bool cast uses Unity's object test, so destroyed buttons count as absent.
-        if ((bool)LeaderboardButton) {
+        // Unity's object test counts destroyed buttons as absent.
+        if (LeaderboardButton) {
             LeaderboardButton.gameObject.SetActive(!signInVisible);
         }
-        if ((bool)AchievementsButton) {
+        if (AchievementsButton) {
             AchievementsButton.gameObject.SetActive(!signInVisible);
         }
-        if ((bool)GPGSignOutButton) {
+        if (GPGSignOutButton) {
             GPGSignOutButton.gameObject.SetActive(!signInVisible);
         }
     }
