@@ -57,7 +57,7 @@ public class PlayerStatTracker : MonoBehaviour
 	/// </summary>
 	public string GetPathPointsList()
 	{
-		string str1 = string.Empty;
+		string coords = string.Empty;
 		PlayerPathTemp.Clear();
 		PlayerToTrack.GetTrackedPositions(PlayerPathTemp);
 
@@ -68,13 +68,13 @@ public class PlayerStatTracker : MonoBehaviour
 
 		for (int i = 0; i < PlayerPathTemp.Count; i++)
 		{
-			str1 += PlayerPathTemp[i].x.ToString(CultureInfo.InvariantCulture) + ",";
-			str1 += PlayerPathTemp[i].y.ToString(CultureInfo.InvariantCulture) + ",";
+			coords += PlayerPathTemp[i].x.ToString(CultureInfo.InvariantCulture) + ",";
+			coords += PlayerPathTemp[i].y.ToString(CultureInfo.InvariantCulture) + ",";
 		}
 
 		// Drops the trailing comma left by the loop; safe only because the empty case returned
 		// early above.
-		return "[" + str1.Substring(0, str1.Length - 1) + "]";
+		return "[" + coords.Substring(0, coords.Length - 1) + "]";
 	}
 
 	public float GetMaxHeight()

@@ -47,9 +47,9 @@ public class SkinChooserManager : MonoBehaviour {
 		for (int x = 0; x < Locks.Length; ++x) {
 			bool skinUnlocked = isSkinUnlocked (x);
             
-            GameObject lock_object = Locks[x];
-            if (lock_object)
-            { lock_object.SetActive(!skinUnlocked); }
+            GameObject lockObject = Locks[x];
+            if (lockObject)
+            { lockObject.SetActive(!skinUnlocked); }
                 
             GameObject button = Buttons[x];
             if (button)
@@ -130,8 +130,8 @@ public class SkinChooserManager : MonoBehaviour {
         {
             // Any index up to the platform's unlocked total counts as unlocked; index 0 always
             // does.
-            int sortUnlocked = socialPlatformMgr.GetTotalUnlocked();
-            isUnlocked = index <= sortUnlocked;
+            int totalUnlocked = socialPlatformMgr.GetTotalUnlocked();
+            isUnlocked = index <= totalUnlocked;
         }
 
         Debug.Log("Skin at index " + index + " is " + (isUnlocked ? "unlocked" : "locked"));

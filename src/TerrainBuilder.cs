@@ -301,31 +301,31 @@ public class TerrainBuilder {
     public void Normalize() {
         if (pts.Count == 0) return;
 
-        // "max" holds the largest x and the smallest y, so after the shift the terrain ends at x =
-        // 0 and its lowest point is y = 0.
-        Vector2 max = pts[0];
+        // "shift" holds the largest x and the smallest y, so after subtracting it the terrain ends
+        // at x = 0 and its lowest point is y = 0.
+        Vector2 shift = pts[0];
         for (int i=1; i<pts.Count; ++i) {
             Vector2 pt = pts[i];
-            if (pt.x > max.x) {
-                max.x = pt.x;
+            if (pt.x > shift.x) {
+                shift.x = pt.x;
             }
-            if (pt.y < max.y) {
-                max.y = pt.y;
+            if (pt.y < shift.y) {
+                shift.y = pt.y;
             }
         }
 
         for (int i=0; i<pts.Count; ++i) {
-            pts[i] = pts[i] - max;
+            pts[i] = pts[i] - shift;
         }
 
-        playerStart = playerStart - max;
-        rampStart = rampStart - max;
-        rampFinish = rampFinish - max;
+        playerStart = playerStart - shift;
+        rampStart = rampStart - shift;
+        rampFinish = rampFinish - shift;
 
-        minX -= max.x;
-        maxX -= max.x;
-        minY -= max.y;
-        maxY -= max.y;
+        minX -= shift.x;
+        maxX -= shift.x;
+        minY -= shift.y;
+        maxY -= shift.y;
 
     }
 

@@ -173,21 +173,21 @@ public static class TerrainTools {
     if(totalPoints > 1) {
       var step = finish-start;
       // Steps divide by totalPoints, so the last point stops one step before finish.
-      var xstep = step/totalPoints;
-      var xr = Mathf.PI*cycles/totalPoints;
-      var ampf = cycles/totalPoints;
-      var y1 = Mathf.PI/2; // start at 90 degrees
+      var pointStep = step/totalPoints;
+      var angleStep = Mathf.PI*cycles/totalPoints;
+      var amplitudeStep = cycles/totalPoints;
+      var startAngle = Mathf.PI/2; // start at 90 degrees
 
       for(var i=1; i<totalPoints;i++) {
-        var pt = start+xstep*i;
-        var y = Mathf.Sin(y1+xr*i);
+        var pt = start+pointStep*i;
+        var y = Mathf.Sin(startAngle+angleStep*i);
         // Starting at sin=1 keeps the first sample level with start; the wave only dips below the
         // line, by up to 2*amplitude.
         pt.y-=(1-y)*amplitude;
 
         if(fadeAmplitude) {
           // Amplitude drops by cycles/totalPoints per point and stops at zero.
-          amplitude-=ampf;
+          amplitude-=amplitudeStep;
           if(amplitude<0) {
             amplitude=0;
           }
