@@ -227,8 +227,7 @@ public class Game : MonoBehaviour
             // Thresholds run from 5 degrees for tier 0 down to -35 degrees for the last tier. With
             // 5 displays (4 tiers) they are 5, -8.33, -21.67 and -35. With exactly 2 displays the
             // divisor is 0, and 0/0 gives NaN as the lerp factor.
-            float minAngle = Mathf.Lerp(MIN_ANGLE_CONTINUE_MULTIPLIER, MIN_ANGLE_PERFECT_LANDING, i / (LandingBonusDisplays.Length - 2f));
-            minLandingAngles[i] = minAngle;
+            minLandingAngles[i] = Mathf.Lerp(MIN_ANGLE_CONTINUE_MULTIPLIER, MIN_ANGLE_PERFECT_LANDING, i / (LandingBonusDisplays.Length - 2f));
 		}
 
         Debug.Log("bonuses=" + PrintLists.Print(landingAngleScoreBonuses));

@@ -55,8 +55,8 @@ public class JumpScoreAnimation : MonoBehaviour
         // Each of the three popups gets a third of AnimationTime, with 20% of that third for
         // pop-in and 30% for growing out.
         float singleItemTime = AnimationTime / 3.0f;
-        float inTime = (AnimationTime / 3.0f) * 0.2f,
-              outTime = (AnimationTime / 3.0f) * 0.3f;
+        float inTime = singleItemTime * 0.2f,
+              outTime = singleItemTime * 0.3f;
 
         if (multiplier <= 1)
         {

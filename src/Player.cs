@@ -471,7 +471,7 @@ public class Player:MonoBehaviour
 		if(IsGrounded && !IsCrashed)
 		{
 			// Volume follows speed squared: full at 60 units/s, while 30 gives 0.25.
-			loopingSnowboard.volume = Mathf.Clamp01(MainRigidBody.velocity.sqrMagnitude/(60*60));
+			loopingSnowboard.volume = Mathf.Clamp01(MainRigidBody.velocity.sqrMagnitude/(FullVolumeSpeed*FullVolumeSpeed));
 		}
 		else
 		{

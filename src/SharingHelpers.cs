@@ -358,9 +358,7 @@ internal static class SharingHelpers
 
 				Debug.Log("getContentUri context=" + context + ", file=" + newFile.Call<string>("toString"));
 
-				AndroidJavaObject newContentUri = FileProviderClass.CallStatic<AndroidJavaObject>("getUriForFile", context, LORDALIA_FILEPROVIDER, newFile);
-
-				return newContentUri;
+				return FileProviderClass.CallStatic<AndroidJavaObject>("getUriForFile", context, LORDALIA_FILEPROVIDER, newFile);
 			}
 			catch(Exception e)
 			{

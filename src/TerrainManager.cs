@@ -201,9 +201,8 @@ public class TerrainManager : MonoBehaviour {
     }
 
     internal void setupPhysics() {
-        // Despite the names, "max" collects the minimum x and y and "min" collects the maximum.
-        Vector2 max = new Vector2(1e6f, 1e6f);
-        Vector2 min = -max;
+        Vector2 min = new Vector2(1e6f, 1e6f);
+        Vector2 max = -min;
 
         pointsTemp.Clear();
         // Only points from minPosX onward go to the collider and meshes, which trims terrain the
@@ -212,14 +211,14 @@ public class TerrainManager : MonoBehaviour {
         Vector2[] pts = pointsTemp.ToArray();
         physics.points = pts;
         for (int i = 0; i < pts.Length; ++i) {
-            max.x = Mathf.Min(max.x, pts[i].x);
-            max.y = Mathf.Min(max.y, pts[i].y);
-            min.x = Mathf.Max(min.x, pts[i].x);
-            min.y = Mathf.Max(min.y, pts[i].y);
+            min.x = Mathf.Min(min.x, pts[i].x);
+            min.y = Mathf.Min(min.y, pts[i].y);
+            max.x = Mathf.Max(max.x, pts[i].x);
+            max.y = Mathf.Max(max.y, pts[i].y);
         }
 
         // The mesh base is kept at least 20 units below y = 0.
-        max.y = Mathf.Min(max.y, -20);
+        min.y = Mathf.Min(min.y, TerrainMeshGenerator.Bottom);
 
         // generate terrain mesh
         pointsTemp.Clear();
@@ -228,7 +227,7 @@ public class TerrainManager : MonoBehaviour {
         List<Transform> activeTrees = treesInstanceMgr.GetAllInstances();
         for (int i=0; i<activeTrees.Count; ++i) {
             // Trees behind the collider's first point go back to the pool.
-            if (activeTrees[i].position.x < max.x) {
+            if (activeTrees[i].position.x < min.x) {
                 activeTrees[i].gameObject.SetActive(false);
             }
         }
@@ -237,13 +236,12 @@ public class TerrainManager : MonoBehaviour {
         // lastIndex indexes the full list. This sums the length of the untrimmed terrain before
         // the collider's first point, which is then passed to TerrainMeshGenerator.
         for (int i = 1; i <= lastIndex; ++i) {
-            float dist = (pointsTemp[i] - pointsTemp[i-1]).magnitude;
-            terrainLength += dist;
+            terrainLength += (pointsTemp[i] - pointsTemp[i-1]).magnitude;
         }
         TerrainMeshGenerator tg = new TerrainMeshGenerator(pts, terrainLength);
         SlopeSurfaceMesh.mesh = tg.SurfaceMesh;
         // The surface texture repeats once per unit of collider width.
-        SlopeSurfaceMesh.GetComponent<Renderer>().material.mainTextureScale = new Vector2(min.x - max.x, 1);
+        SlopeSurfaceMesh.GetComponent<Renderer>().material.mainTextureScale = new Vector2(max.x - min.x, 1);
 
         SideWallMesh.mesh = tg.SideMesh;
         SideWallMesh.GetComponent<Renderer>().material.mainTextureScale = Vector2.one * .1f;

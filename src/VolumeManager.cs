@@ -23,8 +23,7 @@ public class VolumeManager : MonoBehaviour {
 
 	public float GetVolume () {
 		// With no saved value, volume defaults to full (1).
-		float value = PlayerPrefs.GetFloat(SavedPrefKey, 1f);
-		return value;
+		return PlayerPrefs.GetFloat(SavedPrefKey, 1f);
 	}
 
 	// Volume param name as key to save volume value in PlayerPrefs.
