@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 using static TestKit;
 
-/// <summary>Job 15 in the scenes: the small components.</summary>
+/// <summary>The small components, in the example's scenes.</summary>
 public class ComponentTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestKit;
 
-/// <summary>The rules of a run that the jobs rest on, in the example's game scene.</summary>
+/// <summary>The rules of a run, in the example's game scene.</summary>
 public class GameRuleTests
 {
     [Fact]

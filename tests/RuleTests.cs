@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The rules the jobs rest on that need no scene.</summary>
+/// <summary>Rules of scores, terrain building and text that need no scene.</summary>
 public class RuleTests
 {
     [Fact]

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using static TestKit;
 
-/// <summary>Jobs 8 to 11, through the example's game scene, played with taps.</summary>
+/// <summary>Runs, pauses, terrain and camera, through the example's game scene, played with taps.</summary>
 public class RunTests
 {
     [Fact]

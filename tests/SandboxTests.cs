@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Xunit;
 using static TestKit;
 
-/// <summary>Job 15 in the sandbox: the prototype controls.</summary>
+/// <summary>The prototype controls, in the sandbox scene.</summary>
 public class SandboxTests
 {
     [Fact]

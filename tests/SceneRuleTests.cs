@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static TestKit;
 
-/// <summary>The rules the jobs rest on, run in the example's scenes.</summary>
+/// <summary>Rules of save data, volume and the camera, run in the example's scenes.</summary>
 public class SceneRuleTests
 {
     [Fact]

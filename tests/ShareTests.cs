@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static TestKit;
 
-/// <summary>Job 12: screenshots on the results screen, sharing one, e-mail.</summary>
+/// <summary>Screenshots on the results screen, sharing one, e-mail.</summary>
 public class ShareTests
 {
     [Fact]

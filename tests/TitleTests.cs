@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using static TestKit;
 
-/// <summary>Jobs 1 to 7, through the example's title scene.</summary>
+/// <summary>The title menu, settings, skins, game services, analytics, platform and URL, through the example's title scene.</summary>
 public class TitleTests
 {
     private static MainMenuController Menu { get { return Object.FindObjectOfType<MainMenuController>(); } }

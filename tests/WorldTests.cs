@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static TestKit;
 
-/// <summary>Jobs 10 and 11: the terrain ahead of the rider and the camera that follows it.</summary>
+/// <summary>The terrain ahead of the rider and the camera that follows it.</summary>
 public class WorldTests
 {
     [Fact]
