@@ -18,7 +18,10 @@ public class WorldTests
         while (State != "FINISH")
         {
             Do("hold 0.2", "wait 0.8");
-            Assert.True(terrain.Terrain.GetMaxPoint().x > cam.transform.position.x + cam.CurrentCameraSize.x / 2);
+            // The camera moves in LateUpdate, so the terrain covers the view the game saw at the frame's start.
+            float viewEnd = cam.transform.position.x + cam.CurrentCameraSize.x / 2;
+            Host.Frame();
+            Assert.True(terrain.Terrain.GetMaxPoint().x > viewEnd);
             Assert.Equal(terrain.Terrain.GetMaxPoint().x, edge.points[edge.points.Length - 1].x);
             Assert.True(edge.points[0].x < Rider.transform.position.x);
             Assert.Equal(2 * edge.points.Length, terrain.SlopeSurfaceMesh.mesh.vertices.Length);
