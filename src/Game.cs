@@ -507,8 +507,7 @@ public class Game : MonoBehaviour
 		Vector2 terrainPoint = terrainPoints[playerTerrainIndex+1];
 		float dist = Mathf.Abs(terrainPoint.y - player.transform.position.y);
         // Horizontal speed is clamped to 20..60 and used for camera look-ahead distances.
-        // GAME_TIME serves here as the upper bound.
-        float playerSpeed = playerRb == null ? 20f : Mathf.Clamp(playerRb.velocity.x, 20f, GAME_TIME);
+        float playerSpeed = playerRb == null ? 20f : Mathf.Clamp(playerRb.velocity.x, 20f, 60f);
 		
 		switch(state)
 		{
@@ -554,7 +553,7 @@ public class Game : MonoBehaviour
 		case GamePlayStates.GROUNDED:
 			// Look-ahead runs 40..60 units, for example a speed of 30 gives (60+30)/2 = 45, and
 			// takes the average terrain height within ±40 units of that point.
-			float lookAheadDist = (GAME_TIME + playerSpeed) / 2f;
+			float lookAheadDist = (60f + playerSpeed) / 2f;
 			float newAvg = getTerrainHeightAverage(player.transform.position.x + lookAheadDist, 40f);
 			lookAheadTarget.transform.position = new Vector3(player.transform.position.x + lookAheadDist, newAvg);
 			frameHelperTarget.transform.position = player.transform.position;
